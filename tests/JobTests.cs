@@ -107,11 +107,13 @@ public class JobTests {
 		Assert.Equal(32.5f, Car1.offset);
 		Assert.Equal(1, Car1.rumble);
 		Assert.True(Car1.vel < 30);
-		Play("160 UpArrow");
-		Assert.Equal(200, Car0.vel);
-		Assert.True(Car0.dist > 450, "car0 runs toward lower dist and wraps past the first node");
+		float vel = Car0.vel;
 		Play("20 Z");
-		Assert.True(Car0.vel < 165);
+		Assert.True(Car0.vel < vel - 35);
+		Play("120 UpArrow");
+		Assert.Equal(200, Car0.vel);
+		Play("60 UpArrow");
+		Assert.True(Car0.dist > 450, "car0 runs toward lower dist and wraps past the first node");
 		Play("300");
 		Assert.Equal(0, Car0.vel);
 	}
@@ -140,6 +142,7 @@ public class JobTests {
 		float vel = Car0.vel;
 		Play("5 pad.LeftTrigger", "10 X pad.LeftTrigger");
 		Assert.Equal(ArmMode.Aim, Car0.mode);
+		Assert.True(Math.Abs(ball.dist - Car0.dist) < 5);
 		Assert.True(Car0.vel < vel - 30);
 		float dist = ball.dist;
 		Play("15 pad.LeftTrigger");
