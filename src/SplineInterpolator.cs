@@ -32,9 +32,12 @@ public class SplineInterpolator {
 		}
 		chordLen += Vector3.Distance(Point(mNodes.Count - 1), Point(0));
 		int samples = mNodes.Count * samplesPerNode;
+		Vector3 last = Point(0);
 		for(int i = 0; i <= samples; i++) {
 			chord.Add(chordLen * i / samples);
-			arc.Add(i == 0 ? 0 : arc[i - 1] + Vector3.Distance(At(chord[i - 1]), At(chord[i])));
+			Vector3 next = At(chord[i]);
+			arc.Add(i == 0 ? 0 : arc[i - 1] + Vector3.Distance(last, next));
+			last = next;
 		}
 		sc.Len = chordLen;
 		sc.RealLen = arc[samples];
