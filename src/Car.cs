@@ -361,7 +361,7 @@ public class Car : TrackThing {
 			rm += 29 + 18;
 		}
 		else if(mode == ArmMode.Shoot && rm < 18 && rm >= 6 && rm < 9) {
-			rm -= 7;
+			rm = (rm - 6) * 5;
 			rm += 65 + Mathf.FloorToInt(shot*5);
 		}
 		renderer.sprite = sprites[rm];

@@ -60,10 +60,10 @@ public class Hoop : MonoBehaviour {
 			frame += Time.deltaTime;
 		}
 		// The ball returns to play sooner on the short animation than on the other one.
-		if(!otherHoop && frame > 0.34375f) {
+		if(!otherHoop && frame > 0.34375f && Ball.instance.scoring) {
 			ScoreDone();
 		}
-		if(otherHoop && frame > 0.75f) {
+		if(otherHoop && frame > 0.75f && Ball.instance.scoring) {
 			ScoreDone();
 		}
 

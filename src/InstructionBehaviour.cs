@@ -25,11 +25,11 @@ public class InstructionBehaviour : MonoBehaviour {
 		if(HitShoot() && accruedTime > 1 && !animationStarted) {
 			// Pressing on the last image loads the game level.
 			if(idx == images.Length - 1) {
-				Application.LoadLevel("busty");
+				Application.LoadLevel(LevelToLoad);
 			}
 			idx = (idx+1)%images.Length;
 			animationStarted = true;
-			images[idx].position = new Vector3(3280, images[idx].position.y, (float)idx);
+			images[idx].position = new Vector3(startPosition, images[idx].position.y, (float)idx);
 			Debug.Log("idx: " + idx + " accruedTime: " + accruedTime + " animationStarted: " + animationStarted);
 		}
 

@@ -53,7 +53,7 @@ public class TrackThing : MonoBehaviour {
 									// Keeps the distance already covered past the branch point, so
 									// the car continues from the matching point on the new path.
 									float nextFullDist = nextDistFrom0 + distThroughSection;
-									SplineInterpolator.TransformRotation curPos = currentPath.si.GetReparametrized(nextFullDist, currentPath.sc.RealLen);
+									SplineInterpolator.TransformRotation curPos = currentPath.si.GetReparametrized(dist, currentPath.sc.RealLen);
 									SplineInterpolator.TransformRotation nextPos = p.si.GetReparametrized(nextFullDist, p.sc.RealLen);
 									Vector3 projected = Vector3.Cross(nextPos.tangent, Vector3.up).normalized;
 									float offset1 = Vector3.Dot(transform.position - nextPos.pos, projected);

@@ -188,7 +188,9 @@ public class JobTests {
 			Assert.True(ball.scoring);
 			Assert.Equal(shot == 1, hoop.x.activeSelf);
 			Assert.NotEqual("Hoop_0", hoop.GetComponent<SpriteRenderer>().sprite.name);
-			Play("60");
+			Play("55");
+			Assert.True(ball.y < 9.5f, "the ball drops back into play while the hoop still animates");
+			Play("5");
 			Assert.False(ball.scoring);
 			Assert.Null(ball.shooter);
 		}
