@@ -66,7 +66,6 @@ public class Car : TrackThing {
 		cars.Add(this);
 		smoke = GetComponentInChildren<ParticleSystem>();
 		smoke.Stop();
-		float angle = transform.rotation.eulerAngles.y / 360.0f;
 		sprites = Resources.LoadAll<Sprite>(carName).ToList();
 		renderer = GetComponent<SpriteRenderer>();
 	}
@@ -301,7 +300,7 @@ public class Car : TrackThing {
 
 		direction = MA(direction);
 
-		float nextAngle = Quaternion.LookRotation(((float)TrackDir) * next.tangent).eulerAngles.y / 360.0f;
+		float nextAngle = Quaternion.LookRotation(TrackDir * next.tangent).eulerAngles.y / 360.0f;
 		nextAngle = MA(nextAngle);
 
 		if(!switched) {

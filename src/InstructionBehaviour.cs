@@ -29,7 +29,7 @@ public class InstructionBehaviour : MonoBehaviour {
 			}
 			idx = (idx+1)%images.Length;
 			animationStarted = true;
-			images[idx].position = new Vector3(startPosition, images[idx].position.y, (float)idx);
+			images[idx].position = new Vector3(startPosition, images[idx].position.y, idx);
 			Debug.Log("idx: " + idx + " accruedTime: " + accruedTime + " animationStarted: " + animationStarted);
 		}
 
