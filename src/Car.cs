@@ -346,7 +346,7 @@ public class Car : TrackThing {
 		// Pose sprites follow the 29 plain ones: arm out at 29, aim at 47, shoot frames from 65,
 		// dribble frames from 80 with 5 per direction.
 		if(mode == ArmMode.Out && rm < 18) {
-			rm += 29;
+			rm += rotationSprites;
 		}
 		else if(mode == ArmMode.Dribble && rm < 15) {
 			rm = rm * 6 + Mathf.FloorToInt(Time.time * 10) % 5;
@@ -357,7 +357,7 @@ public class Car : TrackThing {
 			rm += 80;
 		}
 		else if(mode == ArmMode.Aim && rm < 18) {
-			rm += 29 + 18;
+			rm += rotationSprites + 18;
 		}
 		else if(mode == ArmMode.Shoot && rm < 18 && rm >= 6 && rm < 9) {
 			rm = (rm - 6) * 5;
