@@ -7,9 +7,9 @@ using Xunit;
 // The game keeps static state (Car.cars, CarManager.mappings, Ball.instance), so the tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// One test a job of shared/JOBS.md, played through the levels, devices and frame loop of example/, then the
-// rules that the jobs rest on. Player one is on the keyboard and drives car0; player two on the pad, car1.
-public class JobTests {
+// One test for each thing the game does, played through the levels, devices and frame loop of example/, then the
+// rules that those rest on. Player one is on the keyboard and drives car0; player two on the pad, car1.
+public class GameTests {
 	static Car Car0 => Car.cars[0];
 	static Car Car1 => Car.cars[1];
 	static Ball ball => Ball.instance;
